@@ -1,0 +1,7 @@
+namespace MivoTix.Compression
+{
+	/// <summary>
+	/// Event handler for the <see cref="ZipFile.Progress"/> event
+	/// </summary>
+	public delegate void ZipProgressEventHandler(object sender, ZipProgressEventArgs e);
+}
