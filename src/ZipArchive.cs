@@ -996,7 +996,7 @@ namespace MivoTix.Compression
 			_fhCD = new ArrayList();
 		}
 
-		private void OpenArchiveOld(Stream stream)
+		private void OpenArchive(Stream stream)
 		{
 			Debug.Assert(null != stream);
 			if (null == stream)
@@ -1097,7 +1097,7 @@ namespace MivoTix.Compression
 				string entryName = string.Copy(file);
 				switch (_storeFilePaths)
 				{
-					case ZipStoreFilePath.StoreNone:
+					case ZipStoreFilePath.DoNotStorePath:
 					{
 						entryName = Path.GetFileName(entryName);
 						break;
@@ -1450,7 +1450,7 @@ namespace MivoTix.Compression
 				CRC32 crc32 = new CRC32();
 
 				entryStream = stream;
-				if (entry.CompressionLevel != CompressionLevel.NoCompression)
+				if (entry.CompressionLevel != CompressionLevel.None)
 				{
 					// Negative window bits select raw deflate data without the zlib header
 					entryStream = new ZStream(stream, false, -15, crc32);
@@ -1562,7 +1562,7 @@ namespace MivoTix.Compression
 				{
 					int fhSize = fh.LocalHeaderSize;
 					stream.Seek(entry.ArchiveFileOffset + fhSize, SeekOrigin.Begin);
-					if (entry.CompressionLevel != CompressionLevel.NoCompression)
+					if (entry.CompressionLevel != CompressionLevel.None)
 					{
 						entryStream = new ZStream(stream, false, -15);
 					}

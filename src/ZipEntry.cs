@@ -440,8 +440,8 @@ namespace MivoTix.Compression
 
 			// Bit 0 means encrypted; bit 6 then picks strong over standard encryption.
 			ZipFileEncryption fileEncryption = ( ( flags & 0x0001 ) > 0 ) ? ( ( flags & 0x0040 ) == 0 ) ?
-				ZipFileEncryption.StandardEncryption :
-				ZipFileEncryption.StrongEncryption :
+				ZipFileEncryption.Standard :
+				ZipFileEncryption.Strong :
 				ZipFileEncryption.None;
 
 			_fileEncryption = fileEncryption;
@@ -531,7 +531,7 @@ namespace MivoTix.Compression
 		{
 			ZipFileEncryption fileEncryption = ( ( flags & 0x0001 ) > 0 ) ?
 				( ( flags & 0x0040 ) == 0 ) ?
-				( ZipFileEncryption.StandardEncryption ) : ( ZipFileEncryption.StrongEncryption ) : ZipFileEncryption.None;
+				( ZipFileEncryption.Standard ) : ( ZipFileEncryption.Strong ) : ZipFileEncryption.None;
 
 			return fileEncryption;
 		}
