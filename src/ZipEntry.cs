@@ -492,6 +492,105 @@ namespace MivoTix.Compression
 			_compressionLevel = compressionLevel;
 		}
 
+		/// <summary>Initialize a new zip entry from a file or folder on disk</summary>
+		private void Initialize( string file )
+		{
+			FileSystemInfo info;
+			if ( Directory.Exists( file ) )
+			{
+				info = new DirectoryInfo( file );
+				_fullPath = info.FullName;
+				// A folder's path ends with the separator, which makes IsDirectory true.
+				if ( !_fullPath.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
+				{
+					_fullPath += Path.DirectorySeparatorChar;
+				}
+				_uncompressedSize = 0;
+			}
+			else
+			{
+				FileInfo fileInfo = new FileInfo( file );
+				info = fileInfo;
+				_fullPath = fileInfo.FullName;
+				_uncompressedSize = fileInfo.Length;
+			}
+			_fileName = info.Name;
+			_fileAttributes = info.Attributes;
+			_lastModifiedDateTime = info.LastWriteTime;
+			_comment = "";
+
+			_versionNeeded = 20;
+			// Bit 11: the name and comment are UTF-8, the encoding the records are written in.
+			_flags = 0x0800;
+			_crc32 = 0;
+			_compressedSize = 0;
+			_diskNumber = 0;
+			_fileEncryption = ZipFileEncryption.None;
+
+			// Folders and empty files have no data, and level None writes the data as it is.
+			if ( IsDirectory || 0 == _uncompressedSize || CompressionLevel.None == _compressionLevel )
+			{
+				_compressionMethod = ZipCompressionMethod.Store;
+				return;
+			}
+			_compressionMethod = ZipCompressionMethod.Deflated;
+
+			// Bits 1-2 carry the level, in the mapping that Initialize reads back.
+			switch ( _compressionLevel )
+			{
+				case CompressionLevel.Best:
+				{
+					_flags |= 1 << 1;
+					break;
+				}
+				case CompressionLevel.Low:
+				{
+					_flags |= 2 << 1;
+					break;
+				}
+				case CompressionLevel.Lowest:
+				{
+					_flags |= 3 << 1;
+					break;
+				}
+			}
+		}
+
+		/// <summary>Initialize a zip entry from its record in the central directory</summary>
+		private void Initialize( CentralFileHeader fh )
+		{
+			_fileName = fh.FileName;
+			_extraField = fh.ExtraField;
+			_fullPath = _fileName;
+			_comment = fh.FileComment;
+			_fileAttributes = (FileAttributes)( fh.ExternalAttributes & CentralFileHeader.DosAttributes );
+
+			_versionNeeded = (short)fh.VersionNeeded;
+			_flags = (short)fh.Flags;
+			_crc32 = fh.CRC32;
+			_uncompressedSize = fh.UncompressedSize;
+			_compressedSize = fh.CompressedSize;
+			_diskNumber = fh.DiskNumberStart;
+			_offsetLocalHeader = fh.LocalHeaderOffset;
+
+			_lastModifiedDateTime = DosDateTime.ToDateTime( fh.LastModFileDate, fh.LastModFileTime );
+
+			_fileEncryption = GetFileEncryption( fh.Flags );
+			if ( _fileEncryption != ZipFileEncryption.None )
+			{
+				throw new ZipException( RS.GetResourceString( "Zip NoEncryption" ) );
+			}
+
+			_compressionMethod = GetCompressionMethod( fh.CompressionMethod );
+			_compressionLevel = ( ZipCompressionMethod.Store == _compressionMethod ) ? CompressionLevel.None : GetCompressionLevel( fh.Flags );
+		}
+
+		/// <summary>The compression method of a header's method number</summary>
+		private ZipCompressionMethod GetCompressionMethod( ushort method )
+		{
+			return (ZipCompressionMethod)method;
+		}
+
 		/// <summary>
 		/// Same mapping as in Initialize; keep the two in step.
 		/// </summary>
