@@ -1039,13 +1039,13 @@ namespace MivoTix.Compression
 					for (i = 0; i < _fhCD.Count; i++)
 					{
 						CentralFileHeader ccFH = (CentralFileHeader)_fhCD[i];
-						// The lookup is by name, but the entry is then taken by index i, so this
-						// assumes the central directory lists entries in the same order as the
-						// local headers.
-						if (_zipEntries.IndexOf(ccFH.FileName) != -1)
+						// The lookup is by name, so the central directory may list the entries in
+						// another order than the local headers.
+						int j = _zipEntries.IndexOf(ccFH.FileName);
+						if (j != -1)
 						{
-							ZipEntry zipEntry = _zipEntries[i];
-							zipEntry.Comment = ccFH.FileComment;
+							ZipEntry zipEntry = _zipEntries[j];
+							zipEntry.SetComment(ccFH.FileComment);
 							ccFH.Entry = zipEntry;
 						}
 						else

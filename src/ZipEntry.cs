@@ -265,6 +265,9 @@ namespace MivoTix.Compression
 		/// <summary>Sets the entry start offset in archive</summary>
 		internal void SetArchiveFileOffset( long value ) { _offsetLocalHeader = value; }
 
+		/// <summary>Sets the entry comment read from the archive, without rewriting the archive</summary>
+		internal void SetComment( string value ) { _comment = value; }
+
 		/// <summary>Creates a local file header from a zip archive entry</summary>
 		internal LocalFileHeader GetLocalFileHeader()
 		{
