@@ -1315,15 +1315,15 @@ namespace MivoTix.Compression
 					// The central directory is written right after the last entry's data, so
 					// entries must stay ordered by offset with no gaps between them.
 					posCDStart = lastEntry.ArchiveFileOffset + lastEntry.ArchiveFileSize;
-					stream.Seek(posCDStart, SeekOrigin.Begin);
-					int i = 0;
-					while (i < zipEntriesCount)
-					{
-						CentralFileHeader ccFH = new CentralFileHeader(_zipEntries[i]);
-						ccFH.Write(stream);
-						_fhCD.Add(ccFH);
-						i++;
-					}
+				}
+				stream.Seek(posCDStart, SeekOrigin.Begin);
+				int i = 0;
+				while (i < zipEntriesCount)
+				{
+					CentralFileHeader ccFH = new CentralFileHeader(_zipEntries[i]);
+					ccFH.Write(stream);
+					_fhCD.Add(ccFH);
+					i++;
 				}
 
 				long sizeCD = stream.Position - posCDStart;
