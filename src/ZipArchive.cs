@@ -1592,8 +1592,7 @@ namespace MivoTix.Compression
 
 				// Get all files on the ROOT level and filter using inclusion / exclusion, then append to the list
 				FileSystemInfo[] infos = GetFilteredFileSystemInfos(rootInfo, _includeFilter, _excludeFilter);
-				// Included infos can be folders too, because GetFileSystemInfos returns both files
-				// and directories that match the pattern.
+				// Only files are included here; each subfolder is added below, before its files.
 				fullList.AddRange(infos);
 
 				// Fire the filter event to indicate the files have been retrieved
@@ -1668,7 +1667,7 @@ namespace MivoTix.Compression
 				// Windows; a name matched by two patterns appears twice.
 				foreach (string testFilter in filter.Split(Path.PathSeparator))
 				{
-					FileSystemInfo[] testInformation = info.GetFileSystemInfos(testFilter);
+					FileSystemInfo[] testInformation = info.GetFiles(testFilter);
 					filterInformation.AddRange(testInformation);
 				}
 			}
