@@ -1499,7 +1499,7 @@ namespace MivoTix.Compression
 			// An empty folder means the current directory; GetFullPath would throw on an empty
 			// string.
 			string basePath = Path.GetFullPath(folder.Length == 0 ? "." : folder);
-			string fullTarget = Path.GetFullPath(Path.Combine(basePath, target));
+			string fullTarget = Path.GetFullPath(target);
 			// The separator is appended so that a sibling such as "C:\out2" does not match the
 			// base "C:\out".
 			string prefix = basePath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? basePath : basePath + Path.DirectorySeparatorChar;
