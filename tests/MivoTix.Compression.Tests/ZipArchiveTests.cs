@@ -189,14 +189,14 @@ namespace MivoTix.Compression.Tests
 			{
 				bytes[2000 + i] ^= 0x55;
 			}
-			int stored = bytes.Length - 22 - 2 * (46 + 10) - 1000;
+			// The stored data ends where the two central records (46 bytes and the name) begin.
+			int stored = bytes.Length - 22 - (46 + 12) - (46 + 10) - 1000;
 			bytes[stored + 500] ^= 1;
 			File.WriteAllBytes(zip, bytes);
 
 			using (ZipArchive archive = new ZipArchive(zip, FileMode.Open, FileAccess.Read))
 			{
 				List<ZipFailEventArgs> failures = CollectFailures(archive);
-				failures.Clear();
 				archive.Fail += delegate(object sender, ZipFailEventArgs e) { e.RecoveryAction = ZipRecoveryAction.Ignore; };
 				Assert.False(archive.Test());
 				Assert.Equal(2, failures.Count);
@@ -366,16 +366,17 @@ namespace MivoTix.Compression.Tests
 		{
 			using (ZipArchive archive = new ZipArchive(PathOf("a.zip"), FileMode.Create))
 			{
-				// Each name of the array goes to the front, so the last comes first.
-				archive.Add(new string[] { WriteFile("first.txt", 5000, 1), WriteFile("second.txt", 10, 2) });
+				archive.Add(WriteFile("first.txt", 5000, 1), CompressionLevel.Best);
+				archive.Add(WriteFile("second.txt", 10, 2));
 			}
 			using (FileStream stream = File.OpenRead(PathOf("a.zip")))
 			{
 				ZipEntry entry = new ZipEntry(stream);
-				Assert.Equal("second.txt", entry.FileName);
-				Assert.Equal(10, entry.UncompressedSize);
-				Assert.Equal(30 + 10 + entry.CompressedSize, entry.ArchiveFileSize);
-				Assert.Equal(CompressionLevel.Normal, entry.CompressionLevel);
+				Assert.Equal("first.txt", entry.FileName);
+				Assert.Equal(5000, entry.UncompressedSize);
+				Assert.Equal(0, entry.ArchiveFileOffset);
+				Assert.Equal(30 + 9 + entry.CompressedSize, entry.ArchiveFileSize);
+				Assert.Equal(CompressionLevel.Best, entry.CompressionLevel);
 			}
 		}
 
