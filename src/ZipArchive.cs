@@ -1574,7 +1574,7 @@ namespace MivoTix.Compression
 				}
 				// The stored CRC is compared only after the whole uncompressed size has been read;
 				// a short or damaged stream fails through the IOException path above.
-				if (crc32.Checksum != fh.CRC32)
+				if (crc32.Checksum != entry.CRC32)
 				{
 					throw new ZipBadCrc32Exception(crc32.Checksum, entry);
 				}

@@ -74,6 +74,8 @@ namespace MivoTix.Compression
 			// fields Initialize fills in.
 			Initialize( centralHeader );
 			_localFileHeader = GetLocalFileHeader();
+			// Kept so ArchiveFileSize can add the size of the descriptor when bit 3 is set.
+			_dataDescriptor = GetDataDescriptor();
 		}
 
 		/// <summary>
@@ -115,11 +117,35 @@ namespace MivoTix.Compression
 			Initialize( localHeader );
 
 			// With bit 3 set the CRC and sizes from the local header are replaced by the values of
-			// a data descriptor read from the stream's current position.
+			// the data descriptor after the compressed data. The header leaves the compressed size
+			// out, so the descriptor is the first one after the header whose compressed size is
+			// the number of bytes before it.
 			if ( ( ( _flags & 0x0008 ) >> 3 ) > 0 )
 			{
+				long dataStart = stream.Position;
 				DataDescriptor dataDescriptor = new DataDescriptor();
-				dataDescriptor.Read( stream );
+				uint signature = 0;
+				int value;
+				while ( -1 != ( value = stream.ReadByte() ) )
+				{
+					signature = ( signature >> 8 ) | ( (uint)value << 24 );
+					if ( DataDescriptor.Signature == signature )
+					{
+						long position = stream.Position - 4;
+						stream.Seek( position, SeekOrigin.Begin );
+						dataDescriptor.Read( stream );
+						if ( dataDescriptor.CompressedSize == position - dataStart )
+						{
+							break;
+						}
+						stream.Seek( position + 4, SeekOrigin.Begin );
+					}
+				}
+				if ( -1 == value )
+				{
+					throw new ZipException( RS.GetResourceString( "Zip BadArchive" ) );
+				}
+				_dataDescriptor = dataDescriptor;
 
 				_crc32 = dataDescriptor.CRC32;
 				_compressedSize = dataDescriptor.CompressedSize;

@@ -97,8 +97,15 @@ namespace MivoTix.Compression.Tests
 			}
 			string theirs = PathOf("theirs.zip");
 			NetZip.ZipFile.CreateFromDirectory(PathOf("src"), theirs);
+			// Written to a stream that cannot seek, each entry's sizes and CRC follow its data.
+			string streamed = PathOf("streamed.zip");
+			using (UnseekableStream stream = new UnseekableStream())
+			{
+				NetZip.ZipFile.CreateFromDirectory(PathOf("src"), stream);
+				File.WriteAllBytes(streamed, stream.ToArray());
+			}
 
-			foreach (string zip in new string[] { ours, theirs })
+			foreach (string zip in new string[] { ours, theirs, streamed })
 			{
 				Dictionary<string, NetZip.ZipArchiveEntry> expected = new Dictionary<string, NetZip.ZipArchiveEntry>();
 				using (NetZip.ZipArchive net = NetZip.ZipFile.OpenRead(zip))
@@ -131,6 +138,11 @@ namespace MivoTix.Compression.Tests
 					}
 				}
 			}
+		}
+
+		private class UnseekableStream : MemoryStream
+		{
+			public override bool CanSeek { get { return false; } }
 		}
 
 		[Fact]
