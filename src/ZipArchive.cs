@@ -1615,7 +1615,7 @@ namespace MivoTix.Compression
 						// Concantenate the files list to the master list
 						fullList.AddRange(list);
 
-						ZipFilterEventArgs eventArgsX2 = new ZipFilterEventArgs(info.FullName, infos, fullList.Count);
+						ZipFilterEventArgs eventArgsX2 = new ZipFilterEventArgs(info.FullName, (FileSystemInfo[])list.ToArray(typeof(FileSystemInfo)), fullList.Count);
 						OnZipFilter(eventArgsX2);
 					}
 				}

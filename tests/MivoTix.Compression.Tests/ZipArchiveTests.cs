@@ -45,14 +45,24 @@ namespace MivoTix.Compression.Tests
 			WriteFile("src/skip.txt", 10, 4);
 			Directory.CreateDirectory(PathOf("src/empty"));
 			List<string> filtered = new List<string>();
+			List<string> outside = new List<string>();
 			using (ZipArchive archive = new ZipArchive(PathOf("a.zip"), FileMode.Create))
 			{
-				archive.Filter += delegate(object sender, ZipFilterEventArgs e) { filtered.Add(Path.GetFileName(e.DirectoryName.TrimEnd('/'))); };
+				archive.Filter += delegate(object sender, ZipFilterEventArgs e)
+				{
+					filtered.Add(Path.GetFileName(e.DirectoryName.TrimEnd('/')));
+					foreach (FileSystemInfo file in e.GetFilteredFiles())
+					{
+						if (!file.FullName.StartsWith(e.DirectoryName.TrimEnd('/') + "/")) { outside.Add(file.FullName); }
+					}
+				};
 				archive.Add(src, true);
 				// Each folder once, before its contents; a folder with nothing kept is left out.
 				AssertTree(new string[] { "src/", "src/a.txt", "src/skip.txt", "src/sub/", "src/sub/b.txt", "src/sub/c.md" }, Names(archive));
 				Assert.Contains("src", filtered);
 				Assert.Contains("sub", filtered);
+				// Each event carries the items of its own folder.
+				Assert.Empty(outside);
 
 				archive.Remove("src/", true);
 				Assert.Equal(0, archive.Entries.Count);
