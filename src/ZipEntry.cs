@@ -421,9 +421,11 @@ namespace MivoTix.Compression
 					if ( stream.CanSeek )
 					{
 						// Rewinds and writes the header again, now with the final CRC and
-						// compressed size.
+						// compressed size, then returns to the end of the entry.
+						long endPosition = stream.Position;
 						stream.Seek( headerPosition, SeekOrigin.Begin );
 						WriteLocalFileHeader( stream );
+						stream.Seek( endPosition, SeekOrigin.Begin );
 					}
 					else
 					{
