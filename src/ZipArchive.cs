@@ -43,7 +43,9 @@ namespace MivoTix.Compression
 			catch (Exception e)
 			{
 				// Any failure, including a missing file or bad data, is wrapped so callers see a
-				// single exception type; the inner exception holds the cause.
+				// single exception type; the inner exception holds the cause. The file opened here
+				// is closed first.
+				if (null != _archiveStream) { _archiveStream.Close(); }
 				throw new ZipException(RS.GetResourceString("Zip OpenFail"), e);
 			}
 		}
@@ -60,6 +62,7 @@ namespace MivoTix.Compression
 			}
 			catch (Exception e)
 			{
+				if (null != _archiveStream) { _archiveStream.Close(); }
 				throw new ZipException(RS.GetResourceString("Zip OpenFail"), e);
 			}
 		}
@@ -76,6 +79,7 @@ namespace MivoTix.Compression
 			}
 			catch (Exception e)
 			{
+				if (null != _archiveStream) { _archiveStream.Close(); }
 				throw new ZipException(RS.GetResourceString("Zip OpenFail"), e);
 			}
 		}
@@ -284,16 +288,29 @@ namespace MivoTix.Compression
             // cleanup is left to it.
             GC.SuppressFinalize(this);
             Monitor.Enter(this);
-            if (null != _archiveStream)
+            try
             {
-                if (_archiveStream.CanWrite)
+                if (null != _archiveStream)
                 {
-                    WriteCentralDirectory(_archiveStream);
+                    try
+                    {
+                        if (_archiveStream.CanWrite)
+                        {
+                            WriteCentralDirectory(_archiveStream);
+                        }
+                    }
+                    finally
+                    {
+                        // Closed even when the central directory cannot be written.
+                        _archiveStream.Close();
+                        _archiveStream = null;
+                    }
                 }
-                _archiveStream.Close();
-                _archiveStream = null;
             }
-            Monitor.Exit(this);
+            finally
+            {
+                Monitor.Exit(this);
+            }
         }
 
 		//

@@ -435,9 +435,9 @@ namespace MivoTix.Compression
 					}
 				}
 			}
-			catch ( ZException )
+			catch ( Exception )
 			{
-				// The compression stream is closed here only on a ZException; the source file is
+				// The compression stream is closed here on any failure; the source file is
 				// always closed in finally.
 				if ( null != zstream ) { zstream.Close(); }
 				throw;
