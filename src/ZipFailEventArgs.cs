@@ -13,13 +13,13 @@ namespace MivoTix.Compression
 	/// <code>
 	/// <![CDATA[
 	///     private void _zipArchive_Fail( object sender, ZipFailEventArgs e )
-	///     { e.RecoveryAction = MivoTix.Compression.ZipRecoveryAction.Skip; }
+	///     { e.RecoveryAction = MivoTix.Compression.ZipRecoveryAction.Ignore; }
 	/// ]]>
 	/// </code>
 	/// <code lang="VB.NET">
 	/// <![CDATA[
 	///     Private Sub _zipArchive_Fail( ByVal sender As Object, ByVal e As ZipFailEventArgs )
-	///         e.RecoveryAction = ZipRecoveryAction.Skip
+	///         e.RecoveryAction = ZipRecoveryAction.Ignore
 	///     End Sub
 	/// ]]>
 	/// </code>

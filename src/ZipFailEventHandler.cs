@@ -1,7 +1,7 @@
 namespace MivoTix.Compression
 {
 	/// <summary>
-	/// Event handler for the <see cref="ZipFile.Fail"/> event
+	/// Event handler for the <see cref="ZipArchive.Fail"/> event
 	/// </summary>
 	public delegate void ZipFailEventHandler(object sender, ZipFailEventArgs e);
 }

@@ -1,7 +1,7 @@
 namespace MivoTix.Compression
 {
 	/// <summary>
-	/// Event handler for the <see cref="ZipFile.Filter"/> event
+	/// Event handler for the <see cref="ZipArchive.Filter"/> event
 	/// </summary>
 	public delegate void ZipFilterEventHandler(object sender, ZipFilterEventArgs e);
 }

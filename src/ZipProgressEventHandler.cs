@@ -1,7 +1,7 @@
 namespace MivoTix.Compression
 {
 	/// <summary>
-	/// Event handler for the <see cref="ZipFile.Progress"/> event
+	/// Event handler for the <see cref="ZipArchive.Progress"/> event
 	/// </summary>
 	public delegate void ZipProgressEventHandler(object sender, ZipProgressEventArgs e);
 }
