@@ -1257,7 +1257,7 @@ namespace MivoTix.Compression
 							if ((buffer[i]
 								| (buffer[i + 1] << 8)
 								| (buffer[i + 2] << 16)
-								| (buffer[i + 3] << 24)) == 0x06054b50)
+								| (buffer[i + 3] << 24)) == EndOfCentralDirectory.Signature)
 							{
 								found = true;
 								break;
