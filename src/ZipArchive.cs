@@ -1301,7 +1301,7 @@ namespace MivoTix.Compression
 				}
 
 				stream.Seek(ccEOCD.OffsetCD, SeekOrigin.Begin);
-				_fhCD = new ArrayList((int)ccEOCD.ThisDiskEntriesCD);
+				_fhCD = new ArrayList(ccEOCD.ThisDiskEntriesCD);
 				int i = 0;
 				while (i < ccEOCD.ThisDiskEntriesCD)
 				{
@@ -1328,7 +1328,7 @@ namespace MivoTix.Compression
 				_fhCD = new ArrayList(zipEntriesCount);
 				if (zipEntriesCount > 0)
 				{
-					ZipEntry lastEntry = (ZipEntry)_zipEntries[zipEntriesCount - 1];
+					ZipEntry lastEntry = _zipEntries[zipEntriesCount - 1];
 					// The central directory is written right after the last entry's data, so
 					// entries must stay ordered by offset with no gaps between them.
 					posCDStart = lastEntry.ArchiveFileOffset + lastEntry.ArchiveFileSize;
@@ -1384,7 +1384,7 @@ namespace MivoTix.Compression
 			int zipEntriesCount = _zipEntries.Count;
 			if (zipEntriesCount > 0)
 			{
-				ZipEntry lastEntry = (ZipEntry)_zipEntries[zipEntriesCount - 1];
+				ZipEntry lastEntry = _zipEntries[zipEntriesCount - 1];
 				fhOffset = lastEntry.ArchiveFileOffset + lastEntry.ArchiveFileSize;
 			}
 
