@@ -335,8 +335,7 @@ namespace MivoTix.Compression
 				{
 					do
 					{
-						ZipEntry zipEntry = new ZipEntry(this, files[i], level);
-						zipEntries[i] = zipEntry;
+						zipEntries[i] = new ZipEntry(this, files[i], level);
 						i++;
 					}
 					while (i < n);
@@ -385,8 +384,7 @@ namespace MivoTix.Compression
 			}
 
 			ZipEntry[] zipEntries = new ZipEntry[1];
-			ZipEntry zipEntry = new ZipEntry(this, file, level);
-			zipEntries[0] = zipEntry;
+			zipEntries[0] = new ZipEntry(this, file, level);
 
 			Stream stream = _archiveStream;
 			if (null == stream)
@@ -484,8 +482,7 @@ namespace MivoTix.Compression
 			}
 
 			ZipEntry[] zipEntries = new ZipEntry[1];
-			ZipEntry zipEntry = _zipEntries[i];
-			zipEntries[0] = zipEntry;
+			zipEntries[0] = _zipEntries[i];
 
 			Stream stream = _archiveStream;
 			if (null == stream)
@@ -1346,8 +1343,7 @@ namespace MivoTix.Compression
 				long sizeCD = stream.Position - posCDStart;
 				EndOfCentralDirectory ccEOCD = new EndOfCentralDirectory();
 				#region End Of Central Directory
-				string archiveComment = _archiveComment;
-				ccEOCD.ArchiveComment = archiveComment;
+				ccEOCD.ArchiveComment = _archiveComment;
 				ccEOCD.DiskNumber = 0;
 				ccEOCD.DiskNumberStartCD = 0;
 				// The entry counts and sizes are narrowed to 16 and 32 bits here; more than 65535
@@ -1435,8 +1431,7 @@ namespace MivoTix.Compression
 				if (_buildTree)
 				{
 					directoryTarget.Create();
-					DateTime date = entry.LastModifiedDateTime;
-					directoryTarget.LastWriteTime = date;
+					directoryTarget.LastWriteTime = entry.LastModifiedDateTime;
 					directoryTarget.Attributes = entry.Attributes;
 					return;
 				}
@@ -1503,8 +1498,7 @@ namespace MivoTix.Compression
 
 					if (null != fileInfo)
 					{
-						DateTime date = entry.LastModifiedDateTime;
-						fileInfo.LastWriteTime = date;
+						fileInfo.LastWriteTime = entry.LastModifiedDateTime;
 						fileInfo.Attributes = entry.Attributes;
 					}
 				}
