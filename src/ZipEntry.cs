@@ -267,12 +267,11 @@ namespace MivoTix.Compression
 		{
 			get
 			{
-				long uncompressedSize = _uncompressedSize;
 				// Guards against dividing by zero for empty files and directories, which report 0.
 				// Example: 1000 bytes compressed to 400 gives 60.
-				if ( uncompressedSize > 0 )
+				if ( _uncompressedSize > 0 )
 				{
-					return (float)( (float)( uncompressedSize - _compressedSize ) * 100d / (float)uncompressedSize );
+					return (float)( (float)( _uncompressedSize - _compressedSize ) * 100d / (float)_uncompressedSize );
 				}
 				return 0;
 			}
@@ -392,19 +391,16 @@ namespace MivoTix.Compression
 				// as they are.
 				if ( !IsDirectory && _uncompressedSize > 0 )
 				{
-					String fileName = _fullPath;
-					fileStream = new FileStream( fileName, FileMode.Open, FileAccess.Read );
+					fileStream = new FileStream( _fullPath, FileMode.Open, FileAccess.Read );
 
 					CRC32 crc = new CRC32();
-					CompressionLevel level = _compressionLevel;
 					// Negative window bits ask for raw deflate output without the zlib wrapper,
 					// which is the form zip entry data takes.
 					zstream = new ZStream(
-						stream, level, CompressionStrategy.Filtered, -15, crc
+						stream, _compressionLevel, CompressionStrategy.Filtered, -15, crc
 					);
 
-					long length = _uncompressedSize;
-					StreamUtilities.StreamCopy( fileStream, zstream, length );
+					StreamUtilities.StreamCopy( fileStream, zstream, _uncompressedSize );
 					// Closed before CompressedLength and the checksum are read, so that all
 					// buffered output is counted.
 					zstream.Close();
@@ -458,7 +454,6 @@ namespace MivoTix.Compression
 			_comment = "";
 
 			_versionNeeded = (short)fh.VersionNeeded;
-			_comment = "";
 			_flags = (short)fh.Flags;
 			_crc32 = fh.CRC32;
 			_uncompressedSize = fh.UncompressedSize;
