@@ -85,10 +85,9 @@ namespace MivoTix.Compression
 		{
 			get
 			{
-				uint value = _crc32;
 				// Uppercase hex without padding. Example: 31 shows as " 0x1F". It is appended
 				// after the base message, which already ends with a period.
-				return base.Message + " 0x" + value.ToString( "X" );
+				return base.Message + " 0x" + _crc32.ToString( "X" );
 			}
 		}
 		#endregion

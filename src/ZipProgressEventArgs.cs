@@ -37,22 +37,17 @@ namespace MivoTix.Compression
 		{
 			get
 			{
-				int total;
 				// Reports 100 when total is zero or current has reached total. Example: 3 of 12
 				// gives 25.
 				float retValue = 100;
 
-				total = _total;
-				if ( total != 0 )
+				if ( _total != 0 )
 				{
-					int current;
-
-					current = _current;
-					if ( current < total )
+					if ( _current < _total )
 					{
 						// Computed in double before narrowing, so small ratios are not rounded to
 						// zero.
-						retValue = (float)( (float)current * 100d / (float)total );
+						retValue = (float)( (float)_current * 100d / (float)_total );
 					}
 				}
 				return retValue;
