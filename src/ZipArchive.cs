@@ -1607,8 +1607,8 @@ namespace MivoTix.Compression
 				fullList.AddRange(infos);
 
 				// Fire the filter event to indicate the files have been retrieved
-				ZipFilterEventArgs eventArgsX1 = new ZipFilterEventArgs(rootInfo.FullName, infos, fullList.Count);
-				OnZipFilter(eventArgsX1);
+				ZipFilterEventArgs rootEventArgs = new ZipFilterEventArgs(rootInfo.FullName, infos, fullList.Count);
+				OnZipFilter(rootEventArgs);
 
 				// We got the root, now recursively iterate all the sub-folders
 				DirectoryInfo[] directoryInfos = rootInfo.GetDirectories();
@@ -1626,8 +1626,8 @@ namespace MivoTix.Compression
 						// Concantenate the files list to the master list
 						fullList.AddRange(list);
 
-						ZipFilterEventArgs eventArgsX2 = new ZipFilterEventArgs(info.FullName, (FileSystemInfo[])list.ToArray(typeof(FileSystemInfo)), fullList.Count);
-						OnZipFilter(eventArgsX2);
+						ZipFilterEventArgs folderEventArgs = new ZipFilterEventArgs(info.FullName, (FileSystemInfo[])list.ToArray(typeof(FileSystemInfo)), fullList.Count);
+						OnZipFilter(folderEventArgs);
 					}
 				}
 				return fullList;
