@@ -223,11 +223,11 @@ namespace MivoTix.Compression
 
 			int index, retValue = -1;
 
-			for ( index = 0; ( 0 < _zipEntries.Count ) && ( index < _zipEntries.Count ); ++index )
+			for ( index = 0; index < _zipEntries.Count; ++index )
 			{
 				// Compares references, so a different ZipEntry object with the same name is not
 				// found.
-				if ( (object)entry == _zipEntries[index] )
+				if ( entry == _zipEntries[index] )
 				{
 					retValue = index;
 					break;
@@ -245,7 +245,7 @@ namespace MivoTix.Compression
 		{
 			int index, retValue = -1;
 
-			for ( index = 0; ( 0 < _zipEntries.Count ) && ( index < _zipEntries.Count ); ++index )
+			for ( index = 0; index < _zipEntries.Count; ++index )
 			{
 				// Ordinal, case-sensitive name match; the first match wins. A null file matches an
 				// entry whose name is null.
