@@ -1108,7 +1108,7 @@ namespace MivoTix.Compression
 					root = root + Path.DirectorySeparatorChar;
 				}
 
-				string entryName = string.Copy(file);
+				string entryName = file;
 				switch (_storeFilePaths)
 				{
 					case ZipStoreFilePath.DoNotStorePath:
